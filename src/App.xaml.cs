@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -25,6 +26,9 @@ namespace Quatefen
                 themeService.ChangeTheme(SettingsHelper.Lighting);
             }
 
+            // DatabaseHelper.Init must finish before the pages query; it runs on the thread pool so
+            // that this wait cannot block its own continuations on the main thread.
+            Task.Run(DatabaseHelper.Init).Wait();
             MainPage = new MainPage();
 
         }

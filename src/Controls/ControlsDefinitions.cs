@@ -63,4 +63,20 @@ namespace Quatefen.Controls
             set => SetValue(BlueValueProperty, value);
         }
     } 
+
+    /// <summary>
+    /// An Image whose picture is tinted with TintColor; the tint itself is a platform renderer's
+    /// work.
+    /// </summary>
+    public class TintedImage : Image
+    {
+        public static readonly BindableProperty TintColorProperty =
+            BindableProperty.Create("TintColor", typeof(Color), typeof(TintedImage), Color.Default);
+
+        public Color TintColor
+        {
+            get => (Color)GetValue(TintColorProperty);
+            set => SetValue(TintColorProperty, value);
+        }
+    }
 }

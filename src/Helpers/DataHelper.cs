@@ -2,6 +2,7 @@ using Quatefen.Helpers;
 using Quatefen.Models;
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace Quatefen.Helpers
@@ -153,19 +154,19 @@ namespace Quatefen.Helpers
             // have failed.
             local = await DatabaseHelper.GetDrugs(sys_id, cat_id, subcat_id);
 
-            // Saving replaces whole rows, which resets IsBookmarked to its default for every drug
-            // returned from the server.
+            // Saving replaces whole rows, so each drug keeps the bookmark of its cached row.
             foreach (Drug d in remote)
+            {
+                d.IsBookmarked = local.Any(l => l.Id == d.Id && l.IsBookmarked);
                 await DatabaseHelper.SaveDrug(d);
+            }
 
             if (local != null && local.Count > 0)
             {
                 foreach (Drug d in local)
                 {
-                    // Contains compares by reference unless BaseModel overrides Equals. If it
-                    // compares by reference, every cached drug is deleted after its replacement
-                    // has been saved.
-                    if (!remote.Contains(d))
+                    // Compared by id: only cached drugs that the server no longer lists go.
+                    if (!remote.Any(r => r.Id == d.Id))
                         await DatabaseHelper.DeleteDrug(d);
                 }
             }

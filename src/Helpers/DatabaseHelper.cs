@@ -202,6 +202,7 @@ namespace Quatefen.Helpers
         }
         public async static Task AddSearchHistory(SearchHistory searchHistory)
         {
+            searchHistory.Id = await dbConn.ExecuteScalarAsync<int>("select ifnull(max(id), 0) + 1 from SearchHistory");
             await dbConn.InsertAsync(searchHistory);
         }
 

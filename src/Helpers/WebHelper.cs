@@ -13,7 +13,7 @@ namespace Quatefen.Helpers
 {
     public class WebHelper
     {
-        public static readonly String BASE_URL = "https://drugref.example";
+        public static readonly String BASE_URL = Environment.GetEnvironmentVariable("BASE_URL") ?? "https://drugref.example";
         /// <summary>
         /// An id of 0 or less leaves the id segment off and gives the list URL. For example
         /// SystemsPath(3) is BASE_URL + "/api/systems/3/" and CatsPath(3) is that path + "cats/".

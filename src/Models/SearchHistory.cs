@@ -1,12 +1,14 @@
 using Quatefen;
 using Quatefen.Models;
+using Newtonsoft.Json;
+using SQLite;
 using System;
 
 namespace Quatefen.Models
 {
     /// <summary>
-    /// Holds whole System, Cat and Subcat objects with no column attributes. SQLite-net may not
-    /// store these reference-type members as columns, so they may not round-trip through the table.
+    /// Holds whole System, Cat and Subcat objects; SQLite-net can't store them as columns, so each
+    /// is kept as its JSON text in a column of its own.
     /// </summary>
     public class SearchHistory:BaseModel
     {
@@ -15,6 +17,7 @@ namespace Quatefen.Models
         Subcat subcat;
         DateTime dateTime;
         
+        [Ignore]
         public System System
         {
             get => system;
@@ -26,6 +29,7 @@ namespace Quatefen.Models
             }
         }
 
+        [Ignore]
         public Cat Cat
         {
             get => cat;
@@ -36,6 +40,7 @@ namespace Quatefen.Models
                 RaisePropertyChanged(nameof(Cat));
             }
         }
+        [Ignore]
         public Subcat Subcat
         {
             get => subcat;
@@ -46,11 +51,18 @@ namespace Quatefen.Models
                 RaisePropertyChanged(nameof(Subcat));
             }
         }
+        [Column("system")]
+        public string SystemJson { get => JsonConvert.SerializeObject(System); set => System = JsonConvert.DeserializeObject<System>(value); }
+        [Column("cat")]
+        public string CatJson { get => JsonConvert.SerializeObject(Cat); set => Cat = JsonConvert.DeserializeObject<Cat>(value); }
+        [Column("subcat")]
+        public string SubcatJson { get => JsonConvert.SerializeObject(Subcat); set => Subcat = JsonConvert.DeserializeObject<Subcat>(value); }
+
         public DateTime DateTime
         {
             get => dateTime;
-            // The setter is private, so the timestamp is fixed when the object is created.
-            private set
+            // Public so that SQLite-net stores the timestamp and reads it back.
+            set
             {
                 if (dateTime == value) return;
                 dateTime = value;

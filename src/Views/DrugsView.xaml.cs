@@ -1,8 +1,6 @@
 using Xamarin.Forms;
 
-using Quatefen.Behaviors;
 using Quatefen.Controls;
-using Quatefen.Converters;
 using Quatefen.Models;
 using Quatefen.ViewModels;
 

@@ -1,0 +1,32 @@
+// Stand-in for the device: starts the app on the stand-in platform and hands it each app link,
+// given as an argument or typed on a line of standard input. It ends when standard input does.
+using System;
+using System.Threading;
+
+namespace Quatefen.Host
+{
+    public static class Program
+    {
+        public static void Main(string[] args)
+        {
+            Host.Init();
+            Host.Loop.Post(() =>
+            {
+                Host.Launch();
+                foreach (string link in args)
+                    Host.OpenLink(link);
+            });
+            new Thread(() =>
+            {
+                for (string line = Console.ReadLine(); line != null; line = Console.ReadLine())
+                {
+                    string link = line;
+                    if (link.Trim() != "")
+                        Host.Loop.Post(() => Host.OpenLink(link));
+                }
+                Host.Loop.Stop();
+            }) { IsBackground = true }.Start();
+            Host.Loop.Run();
+        }
+    }
+}

@@ -18,6 +18,7 @@ namespace Quatefen.ViewModels
             // Each Entry's ReturnCommandParameter is the next entry.
             NextEntryCommand = new Command<View>(view => view?.Focus());
             SubmitCommand = new Command(async () => await Submit());
+            picking = LoadSystems();
         }
 
         #region Fields

@@ -21,19 +21,20 @@ namespace Quatefen.ViewModels
         ObservableCollection<Cat> cats;
         ObservableCollection<Subcat> subcats;
         int selectedSystemIndex = -1, selectedCatIndex = -1, selectedSubcatIndex = -1;
+        readonly Func<System, bool> listed;
 
         /// <summary>
         /// The load that the latest pick started.
         /// </summary>
-        protected Task picking;
+        protected Task picking = Task.CompletedTask;
 
         /// <param name="listed">Which of DataHelper.GetSystems' systems the first picker lists.</param>
         public PickersViewModel(INavigation navigation, Func<System, bool> listed) : base(navigation)
         {
-            picking = LoadSystems(listed);
+            this.listed = listed;
         }
 
-        async Task LoadSystems(Func<System, bool> listed)
+        protected async Task LoadSystems()
             => Systems = new ObservableCollection<System>((await DataHelper.GetSystems() ?? new ObservableCollection<System>()).Where(listed));
 
         public ObservableCollection<System> Systems

@@ -28,6 +28,13 @@ namespace Quatefen.ViewModels
             ClearCommand = new Command(() => SelectedSystemIndex = -1);
             ItemTappedCommand = new Command<BaseModel>(async item => await Open(item));
             HistoryTappedCommand = new Command<SearchHistory>(async entry => await Rerun(entry));
+            // Runs on the page's Appearing, so that the Home tab's first load of the systems
+            // isn't run twice at once.
+            AppearingCommand = new Command(() =>
+            {
+                if (Systems == null || Systems.Count == 0)
+                    picking = LoadSystems();
+            });
             LoadHistory();
         }
 
@@ -83,6 +90,7 @@ namespace Quatefen.ViewModels
             }
         }
 
+        public Command AppearingCommand { get; }
         public Command SearchCommand { get; }
         public Command ClearCommand { get; }
         public Command ItemTappedCommand { get; }

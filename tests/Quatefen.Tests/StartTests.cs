@@ -15,6 +15,8 @@ namespace Quatefen.Tests
         [Fact]
         public async Task TheAppStartsWithFourTabsAndListsTheServicesSystems()
         {
+            await OnLoop(DatabaseHelper.Init);
+            await OnLoop(DatabaseHelper.EraseData);
             // As at a first start, before anything has opened the database.
             typeof(DatabaseHelper).GetField("dbConn", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             MainPage main = await Launch();

@@ -8,6 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Quatefen.Host;
+using Quatefen.Models;
 using Xamarin.Forms;
 using Xunit;
 
@@ -74,10 +75,23 @@ namespace Quatefen.Tests
             }
         }
 
-        public static Task<T> OnLoop<T>(Func<Task<T>> function) => Host.Host.Loop.Invoke(function);
-        public static Task<T> OnLoop<T>(Func<T> function) => Host.Host.Loop.Invoke(function);
-        public static Task OnLoop(Func<Task> function) => Host.Host.Loop.Invoke(function);
-        public static Task OnLoop(Action action) => Host.Host.Loop.Invoke(() => { action(); return true; });
+        static readonly TimeSpan patience = TimeSpan.FromSeconds(20);
+
+        public static Task<T> OnLoop<T>(Func<Task<T>> function) => Host.Host.Loop.Invoke(function).WaitAsync(patience);
+        public static Task<T> OnLoop<T>(Func<T> function) => Host.Host.Loop.Invoke(function).WaitAsync(patience);
+        public static Task OnLoop(Func<Task> function) => Host.Host.Loop.Invoke(function).WaitAsync(patience);
+        public static Task OnLoop(Action action) => OnLoop(() => { action(); return true; });
+
+        /// <summary>
+        /// Flips a drug's bookmark and waits for the save that the setter starts.
+        /// </summary>
+        public static async Task Bookmark(Drug drug, bool bookmarked)
+        {
+            var saved = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            drug.PropertyChanged += (sender, e) => { if (e.PropertyName == nameof(Drug.IsBookmarked)) saved.TrySetResult(true); };
+            await OnLoop(() => { drug.IsBookmarked = bookmarked; });
+            await saved.Task.WaitAsync(patience);
+        }
 
         /// <summary>
         /// Waits, checking on the main loop, until the condition holds.
@@ -93,7 +107,22 @@ namespace Quatefen.Tests
             throw new TimeoutException("timed out waiting for " + what);
         }
 
-        public static Task<MainPage> Launch() => OnLoop(() => (MainPage)Host.Host.Launch().MainPage);
+        static MainPage launched;
+
+        /// <summary>
+        /// Starts the app as the host does. The MainPage of the app before leaves the app links to
+        /// this one, as there is only one on a device.
+        /// </summary>
+        public static Task<MainPage> Launch() => OnLoop(() =>
+        {
+            if (launched != null)
+            {
+                MessagingCenter.Unsubscribe<App, string>(launched, "system");
+                foreach (string message in new[] { "cat", "subcat", "drug" })
+                    MessagingCenter.Unsubscribe<App, string[]>(launched, message);
+            }
+            return launched = (MainPage)Host.Host.Launch().MainPage;
+        });
 
         public static NavigationPage Tab(this MainPage main, int index) => (NavigationPage)main.Children[index];
 
@@ -119,7 +148,7 @@ namespace Quatefen.Tests
         static IEnumerable<ListView> Lists(Element element)
             => ((IElementController)element).LogicalChildren.SelectMany(child => (child is ListView list) ? new[] { list } : Lists(child));
 
-        public static Task Run(this Command command, object parameter = null) => OnLoop(() => command.Execute(parameter));
+        public static Task Run(Command command, object parameter = null) => OnLoop(() => command.Execute(parameter));
 
         /// <summary>
         /// Opens an app link as the host does.

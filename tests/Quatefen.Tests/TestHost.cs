@@ -96,7 +96,9 @@ namespace Quatefen.Tests
         /// <summary>
         /// Waits, checking on the main loop, until the condition holds.
         /// </summary>
-        public static async Task Until(Func<bool> condition, string what = "the condition")
+        public static Task Until(Func<bool> condition, string what = "the condition") => UntilAsync(() => Task.FromResult(condition()), what);
+
+        public static async Task UntilAsync(Func<Task<bool>> condition, string what = "the condition")
         {
             for (int i = 0; i < 500; i++)
             {

@@ -109,7 +109,7 @@ namespace Quatefen.Tests
         [Fact]
         public async Task TheCacheComesFirstTheWebOnRefreshAndNullWhenOffline()
         {
-            await Launch();
+            var systems = (await Launch()).Shown(0).ViewModel<SystemsViewModel>();
             await OnLoop(DatabaseHelper.EraseData);
             Assert.Equal(3, (await OnLoop(() => DataHelper.GetSystems())).Count);
             await OnLoop(() => DatabaseHelper.SaveSystem(new Models.System(9, "Cached Only", "CO", "img")));
@@ -123,6 +123,14 @@ namespace Quatefen.Tests
                 Assert.Equal(3, (await OnLoop(() => DataHelper.GetSystems())).Count);
                 Assert.Null(await OnLoop(() => DataHelper.GetCats(2)));
                 Assert.Null(await OnLoop(() => DataHelper.GetDrugs(2, 3, 4)));
+
+                // The list keeps what it shows, and says why.
+                int shown = systems.Systems.Count;
+                Assert.True(shown > 0);
+                TakeOutput();
+                await Run(systems.ListRefreshCommand);
+                await Until(() => TakeOutput().Contains("Toast: Couldn't load the list"), "the notice");
+                Assert.Equal(shown, systems.Systems.Count);
             });
         }
 

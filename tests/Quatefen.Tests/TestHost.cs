@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Quatefen.Host;
 using Quatefen.Models;
+using Quatefen.ViewModels;
 using Xamarin.Forms;
 using Xunit;
 
@@ -112,19 +113,24 @@ namespace Quatefen.Tests
         static MainPage launched;
 
         /// <summary>
-        /// Starts the app as the host does. The MainPage of the app before leaves the app links to
-        /// this one, as there is only one on a device.
+        /// Starts the app as the host does, and waits for the Home tab's first load. The MainPage
+        /// of the app before leaves the app links to this one, as there is only one on a device.
         /// </summary>
-        public static Task<MainPage> Launch() => OnLoop(() =>
+        public static async Task<MainPage> Launch()
         {
-            if (launched != null)
+            MainPage main = await OnLoop(() =>
             {
-                MessagingCenter.Unsubscribe<App, string>(launched, "system");
-                foreach (string message in new[] { "cat", "subcat", "drug" })
-                    MessagingCenter.Unsubscribe<App, string[]>(launched, message);
-            }
-            return launched = (MainPage)Host.Host.Launch().MainPage;
-        });
+                if (launched != null)
+                {
+                    MessagingCenter.Unsubscribe<App, string>(launched, "system");
+                    foreach (string message in new[] { "cat", "subcat", "drug" })
+                        MessagingCenter.Unsubscribe<App, string[]>(launched, message);
+                }
+                return launched = (MainPage)Host.Host.Launch().MainPage;
+            });
+            await Until(() => !main.Shown(0).ViewModel<BaseViewModel>().IsBusy, "the Home tab's systems");
+            return main;
+        }
 
         public static NavigationPage Tab(this MainPage main, int index) => (NavigationPage)main.Children[index];
 

@@ -64,7 +64,6 @@ namespace Quatefen.Models
         /// A new image source is built on every read. It resolves ImgRelativeURL against BASE_URL
         /// and caches the download for 30 days.
         /// </summary>
-        [JsonIgnore]
         public UriImageSource Image => new UriImageSource() { Uri = new Uri(WebHelper.BASE_URL + "/" + ImgRelativeURL), CachingEnabled = true, CacheValidity = new TimeSpan(30, 0, 0, 0) };
 
         public System()

@@ -17,18 +17,18 @@ namespace Acr.UserDialogs
         public static IUserDialogs Instance { get; } = new ConsoleDialogs();
     }
 
+    /// <summary>
+    /// A line of console text has no duration or colours, so their setters change nothing.
+    /// </summary>
     public class ToastConfig
     {
         public string Message { get; }
-        public TimeSpan Duration { get; private set; }
-        public Color BackgroundColor { get; private set; }
-        public Color MessageTextColor { get; private set; }
 
         public ToastConfig(string message) { Message = message; }
 
-        public ToastConfig SetDuration(int millis) { Duration = TimeSpan.FromMilliseconds(millis); return this; }
-        public ToastConfig SetBackgroundColor(Color color) { BackgroundColor = color; return this; }
-        public ToastConfig SetMessageTextColor(Color color) { MessageTextColor = color; return this; }
+        public ToastConfig SetDuration(int millis) => this;
+        public ToastConfig SetBackgroundColor(Color color) => this;
+        public ToastConfig SetMessageTextColor(Color color) => this;
     }
 
     class ConsoleDialogs : IUserDialogs

@@ -53,8 +53,7 @@ namespace Quatefen.Helpers
         }
         public async static Task EraseSystems()
         {
-            await dbConn.DropTableAsync<System>();
-            await dbConn.CreateTableAsync<System>();
+            await dbConn.DeleteAllAsync<System>();
         }
         public async static Task EraseCats()
         {

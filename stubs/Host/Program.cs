@@ -1,5 +1,6 @@
 // Stand-in for the device: starts the app on the stand-in platform and hands it each app link,
-// given as an argument or typed on a line of standard input. It ends when standard input does.
+// given as an argument or typed on a line of standard input; a line "back" presses the device's
+// back button. It ends when standard input does.
 using System;
 using System.Threading;
 
@@ -10,9 +11,10 @@ namespace Quatefen.Host
         public static void Main(string[] args)
         {
             Host.Init();
+            App app = null;
             Host.Loop.Post(() =>
             {
-                Host.Launch();
+                app = Host.Launch();
                 foreach (string link in args)
                     Host.OpenLink(link);
             });
@@ -21,7 +23,9 @@ namespace Quatefen.Host
                 for (string line = Console.ReadLine(); line != null; line = Console.ReadLine())
                 {
                     string link = line;
-                    if (link.Trim() != "")
+                    if (link.Trim() == "back")
+                        Host.Loop.Post(() => app.MainPage.SendBackButtonPressed());
+                    else if (link.Trim() != "")
                         Host.Loop.Post(() => Host.OpenLink(link));
                 }
                 Host.Loop.Stop();

@@ -107,6 +107,22 @@ namespace Quatefen.Tests
         }
 
         [Fact]
+        public async Task BackOnTheHomeTabTheListHoldsTheSystemAnAppLinkCached()
+        {
+            MainPage main = await Launch();
+            var systems = main.Shown(0).ViewModel<SystemsViewModel>();
+            await OnLoop(DatabaseHelper.EraseSystems);
+            await OnLoop(() => DatabaseHelper.SaveSystem(new Models.System(1, "Cardiovascular System", "CVS", "img")));
+            await OnLoop(() => systems.Load());
+            DataHelper.SystemsUpdated = false;
+
+            await OpenLink("https://drugref.example/systems/3/");
+            await main.WaitFor<CatsView>(0);
+            await OnLoop(() => main.Tab(0).PopAsync());
+            await Until(() => systems.Systems.Any(s => s.Title == "Respiratory System"), "the linked system on the Home list");
+        }
+
+        [Fact]
         public async Task TheCacheComesFirstTheWebOnRefreshAndNullWhenOffline()
         {
             var systems = (await Launch()).Shown(0).ViewModel<SystemsViewModel>();

@@ -201,8 +201,11 @@ namespace Quatefen.Helpers
         }
         public async static Task AddSearchHistory(SearchHistory searchHistory)
         {
-            searchHistory.Id = await dbConn.ExecuteScalarAsync<int>("select ifnull(max(id), 0) + 1 from SearchHistory");
-            await dbConn.InsertAsync(searchHistory);
+            await dbConn.RunInTransactionAsync(conn =>
+            {
+                searchHistory.Id = conn.ExecuteScalar<int>("select ifnull(max(id), 0) + 1 from SearchHistory");
+                conn.Insert(searchHistory);
+            });
         }
 
         public async static Task AddSearchHistory(string title, System sys, Cat cat, Subcat subcat)

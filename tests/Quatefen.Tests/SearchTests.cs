@@ -81,8 +81,9 @@ namespace Quatefen.Tests
             var system = new Models.System(1, "Cardiovascular System", "CVS", "images/cvs.png") { OpenToUsers = true };
             var cat = new Cat { Id = 2, Title = "Antiarrhythmics", SystemId = 1 };
             var subcat = new Subcat(3, 2, 1, "Class III Antiarrhythmics");
-            await OnLoop(() => DatabaseHelper.AddSearchHistory("amio", system, cat, subcat));
-            await OnLoop(() => DatabaseHelper.AddSearchHistory("newest", null, null, null));
+            await OnLoop(() => Task.WhenAll(
+                DatabaseHelper.AddSearchHistory("amio", system, cat, subcat),
+                DatabaseHelper.AddSearchHistory("newest", null, null, null)));
 
             var history = await OnLoop(DatabaseHelper.GetSearchHistoryAsync);
             Assert.Equal("newest", history[0].Title);

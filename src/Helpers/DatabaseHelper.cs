@@ -158,7 +158,7 @@ namespace Quatefen.Helpers
         public async static Task<ObservableCollection<Drug>> SearchDrugs(int sys = 0, int cat = 0, int subcat = 0, string title = "")
         {
             // Returns null, not an empty list, when no filter is given. Callers must handle null.
-            if (sys == 0 && cat == 0 && subcat == 0 && (String.IsNullOrEmpty(title) && String.IsNullOrWhiteSpace(title))) return null;
+            if (sys == 0 && cat == 0 && subcat == 0 && (String.IsNullOrEmpty(title) || String.IsNullOrWhiteSpace(title))) return null;
             var query = dbConn.Table<Drug>();
             if (sys > 0)
                 query = query.Where(d => d.SystemId == sys);

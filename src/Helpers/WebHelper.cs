@@ -206,7 +206,7 @@ namespace Quatefen.Helpers
         public static async Task<ObservableCollection<Drug>> SearchDrugs(int sys = 0, int cat = 0, int subcat = 0, string title = "")
         {
             // Every filter empty means no request is made at all; the result is null.
-            if (sys == 0 && cat == 0 && subcat == 0 && string.IsNullOrEmpty(title) && string.IsNullOrWhiteSpace(title))
+            if (sys == 0 && cat == 0 && subcat == 0 && (string.IsNullOrEmpty(title) || string.IsNullOrWhiteSpace(title)))
                 return null;
 
             string baseUrl = $"{BASE_URL}/api/search?entity=drugs";
@@ -281,12 +281,12 @@ namespace Quatefen.Helpers
 
                     String respStr = await resp.Content.ReadAsStringAsync();
 
-                    if (resp.StatusCode == HttpStatusCode.Created)
+                    // On 201 a numeric response body is taken as the new id and assigned before
+                    // the local save. A body that is not a number skips the save, and the result
+                    // is still true, as the server created the drug.
+                    if (resp.StatusCode == HttpStatusCode.Created && int.TryParse(respStr, out int id))
                     {
-                        // On 201 the response body is taken as the new id and assigned before the
-                        // local save. A body that is not a number throws, and the result becomes
-                        // false even though the server created the drug.
-                        drug.Id = Convert.ToInt32(respStr);
+                        drug.Id = id;
                         await DatabaseHelper.SaveDrug(drug);
                     }
 

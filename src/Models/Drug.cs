@@ -198,13 +198,13 @@ namespace Quatefen.Models
                 try
                 {
                     // Setting the flag writes the whole row straight away; the change
-                    // notifications fire only after that save has finished, so the UI updates once
-                    // the row is written.
-                    DatabaseHelper.SaveDrug(this).ContinueWith((e) => {
+                    // notifications fire on the main thread only after that save has finished, so
+                    // the UI updates once the row is written.
+                    DatabaseHelper.SaveDrug(this).ContinueWith((e) => Device.BeginInvokeOnMainThread(() => {
                         RaisePropertyChanged(nameof(IsBookmarked));
                         RaisePropertyChanged(nameof(BookmarkIcon));
                         RaisePropertyChanged(nameof(BookmarkText));
-                    });
+                    }));
                 }
                 catch (SQLiteException ex)
                 {

@@ -1,8 +1,10 @@
+using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Quatefen.Helpers;
 using Quatefen.ViewModels;
 using Quatefen.Views;
+using Xamarin.Forms;
 using Xunit;
 using static Quatefen.Tests.TestHost;
 
@@ -17,7 +19,11 @@ namespace Quatefen.Tests
             await OnLoop(DatabaseHelper.EraseData);
             await OpenLink("https://drugref.example/systems/1/cats/1/subcats/2/drugs/3/");
             var drugPage = (await main.WaitFor<DrugView>(0)).ViewModel<DrugViewModel>();
+            // The page's bindings hear of the change on the main thread.
+            var raisedOffTheLoop = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            drugPage.Drug.PropertyChanged += (sender, e) => raisedOffTheLoop.TrySetResult(Device.IsInvokeRequired);
             await Run(drugPage.BookmarkCommand);
+            Assert.False(await raisedOffTheLoop.Task.WaitAsync(TimeSpan.FromSeconds(20)));
             await Until(() => drugPage.Drug.BookmarkText == "Un-bookmark", "the bookmark");
             Assert.True((await OnLoop(() => DatabaseHelper.GetDrug(3))).IsBookmarked);
 

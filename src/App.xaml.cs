@@ -20,7 +20,7 @@ namespace Quatefen
             ((App)Application.Current).Resources["ColorViewBackground"] = SettingsHelper.ViewBackgroundColor;
             ((App)Application.Current).Resources["ColorMainText"] = SettingsHelper.MainTextColor;
             ((App)Application.Current).Resources["ColorSecondaryText"] = SettingsHelper.SecondaryTextColor;
-            if (Device.RuntimePlatform == "UWP")
+            if (Device.RuntimePlatform == Device.UWP)
             {
                 IThemeService themeService = DependencyService.Get<IThemeService>();
                 themeService.ChangeTheme(SettingsHelper.Lighting);

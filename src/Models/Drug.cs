@@ -221,9 +221,9 @@ namespace Quatefen.Models
             {
                 // Each platform names and stores its icon files differently, so the file name is
                 // built per platform.
-                if (Device.RuntimePlatform == "Android")
+                if (Device.RuntimePlatform == Device.Android)
                     return ImageSource.FromFile("ic_bookmark_" + (IsBookmarked ? "white" : "border") + ".png");
-                else if (Device.RuntimePlatform == "UWP")
+                else if (Device.RuntimePlatform == Device.UWP)
                     return ImageSource.FromFile("Icons/bookmark_" + (IsBookmarked ? "white" : "border") + ".png");
                 else
                 //iPhone

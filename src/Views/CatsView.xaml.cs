@@ -15,7 +15,7 @@ namespace Quatefen.Views
 
 			BindingContext = new CatsViewModel ( Navigation, UserDialogs.Instance, sys );
 
-			if (Device.RuntimePlatform == "UWP")
+			if (Device.RuntimePlatform == Device.UWP)
 			{
 				ToolbarItems.Add(new ToolbarItem("refresh", "Icons/refresh.png", () => {
 					var vm = (CatsViewModel)BindingContext;

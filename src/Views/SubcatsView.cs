@@ -16,7 +16,7 @@ namespace Quatefen.Views
             BindingContext = new SubcatsViewModel(Navigation, UserDialogs.Instance, sys, cat);
 
             // add refresh menu item
-            if (Device.RuntimePlatform == "UWP" )
+            if (Device.RuntimePlatform == Device.UWP )
                 ToolbarItems.Add(new ToolbarItem("refresh", "Icons/refresh.png", () =>
                 {
                     // This cast requires that the BindingContext set above is never replaced.

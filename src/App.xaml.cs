@@ -17,9 +17,9 @@ namespace Quatefen
             InitializeComponent();
 
             // app theme
-            ((App)Application.Current).Resources["ColorViewBackground"] = SettingsHelper.ViewBackgroundColor;
-            ((App)Application.Current).Resources["ColorMainText"] = SettingsHelper.MainTextColor;
-            ((App)Application.Current).Resources["ColorSecondaryText"] = SettingsHelper.SecondaryTextColor;
+            Application.Current.Resources["ColorViewBackground"] = SettingsHelper.ViewBackgroundColor;
+            Application.Current.Resources["ColorMainText"] = SettingsHelper.MainTextColor;
+            Application.Current.Resources["ColorSecondaryText"] = SettingsHelper.SecondaryTextColor;
             if (Device.RuntimePlatform == Device.UWP)
             {
                 IThemeService themeService = DependencyService.Get<IThemeService>();

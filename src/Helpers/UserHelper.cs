@@ -30,7 +30,7 @@ namespace Quatefen.Helpers
                 string isLoggedin = await SecureStorage.GetAsync(IS_LOGGEDIN_KEY);
                 if (string.IsNullOrEmpty(username) || string.IsNullOrEmpty(password) || string.IsNullOrEmpty(isLoggedin))
                     return false;
-                else return (isLoggedin == "true") ? true : false;
+                else return isLoggedin == "true";
             }
             catch (Exception)
             {
@@ -105,14 +105,12 @@ namespace Quatefen.Helpers
         /// </summary>
         public static async Task<string> GetPasswordAsync()
         {
-            string pw = await SecureStorage.GetAsync(PASSWORD_KEY);
-            return pw;
+            return await SecureStorage.GetAsync(PASSWORD_KEY);
         }
 
         public static async Task<string> GetUsernameAsync()
         {
-            string un = await SecureStorage.GetAsync(USERNAME_KEY);
-            return un;
+            return await SecureStorage.GetAsync(USERNAME_KEY);
         }
     }
 }
